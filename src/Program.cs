@@ -63,10 +63,10 @@ namespace BradaNex
 			var fallback = new FallbackProvider(fallbackParams);
 			var controller = new WorkController(
 				getInstructions,
-				fallbackDownloader: fileDownloader,
-				webClient: webClient,
-				screeners: screeners,
-				fallBack: fallback);
+				fileDownloaderDep: fileDownloader,
+				webClientDep: webClient,
+				fileScreeners: screeners,
+				fallbackDep: fallback);
 
 			return controller;
 		}
