@@ -64,22 +64,13 @@ namespace BradaNex.Tests {
         }
 
         [Theory]
-        [InlineData("Big.txt")]
-        [InlineData("Missing.exe")]
-        public void RefusedDownloadIsRemovedAndFallsBack(string setupName) {
+        [InlineData("Big.txt", "MsgDownloadFailure")]
+        [InlineData("Missing.exe", "MsgDownloadFailure")]
+        [InlineData("OtherNameSetup.exe", "MsgIdentityFailure")]
+        public void RefusedSetupIsRemovedNotStartedAndFallsBack(string setupName, string status) {
             var downloaded = _server.Offer(setupName);
             using (var app = new App("", proxyPort: _server.Port)) {
-                app.WaitFor(Resources.MsgDownloadFailure);
-                app.WaitFor(Resources.MsgCaptionFallback2);
-                Assert.False(File.Exists(downloaded));
-            }
-        }
-
-        [Fact]
-        public void SetupWithAnotherSignerIsDeletedAndNotStarted() {
-            var downloaded = _server.Offer("OtherNameSetup.exe");
-            using (var app = new App("", proxyPort: _server.Port)) {
-                app.WaitFor(Resources.MsgIdentityFailure);
+                app.WaitFor(Resources.ResourceManager.GetString(status));
                 app.WaitFor(Resources.MsgCaptionFallback2);
                 Assert.False(File.Exists(downloaded));
                 Assert.False(File.Exists(downloaded + ".ran"));
