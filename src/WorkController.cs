@@ -59,19 +59,25 @@ namespace BradaNex {
         }
 
         void _downloader_Complete(object sender, FileDownloaderComplete e) {
-            _webClient.DownloadProgressChanged -= _webClientProgressChanged;
-            if (e.DownloadOK) {
-                advanceStep();
-                OnProgress(State_Message.DownloadSuccess);
-            } else {
-                endStepError();
-                OnProgress(State_Message.DownloadFailure);
+            lock (_workLockTracker) {
+                _webClient.DownloadProgressChanged -= _webClientProgressChanged;
+                if (e.DownloadOK) {
+                    advanceStep();
+                    OnProgress(State_Message.DownloadSuccess);
+                } else {
+                    endStepError();
+                    OnProgress(State_Message.DownloadFailure);
+                }
             }
         }
 
         void _webClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
-            if(e.ProgressPercentage < 100)
-            OnProgress(State_Message.DownloadProgress, e.ProgressPercentage);
+            // progress events run on pool threads: one that comes after the download has
+            // completed must not overwrite its result.
+            lock (_workLockTracker) {
+                if(e.ProgressPercentage < 100 && _waiting && _workStep == WORK_STEP_DOWNLOAD)
+                OnProgress(State_Message.DownloadProgress, e.ProgressPercentage);
+            }
         }
 
         public void DoWork() {

@@ -32,7 +32,7 @@ namespace BradaNex.Tests {
                 File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(Folder, file));
             if (bundledSetup != null)
                 File.Copy(Path.Combine(Setups, bundledSetup), Path.Combine(Folder, Properties.Resources.FallbackExeFile));
-            var start = new ProcessStartInfo("mono", "BradaNex.exe " + args) { WorkingDirectory = Folder, UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "BradaNex.exe " + args) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardError = true };
             if (proxyPort != 0) start.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + proxyPort;
             _process = Process.Start(start);
             Answer(Properties.Resources.MsgInitialDialogTitle, "Return");
@@ -43,7 +43,7 @@ namespace BradaNex.Tests {
             for (int i = 0; i < 120; i++) {
                 var id = Run("xdotool", "search --name '^" + Regex.Replace(text, @"[.?*+()\[\]{}|^$\\]", @"\$0") + "$'").Trim();
                 if (id.Length > 0) return id.Split('\n')[0];
-                Assert.False(_process.HasExited, "BradaNex exited before showing: " + text);
+                if (_process.HasExited) throw new Exception("BradaNex exited before showing " + text + ": " + _process.StandardError.ReadToEnd());
                 Thread.Sleep(250);
             }
             throw new TimeoutException("no window: " + text);
