@@ -19,6 +19,8 @@ namespace BradaNex {
         public void Parse(string input) {
             Boolean parsed = false;
             string theString = string.Empty;
+            ParsedResult = null;
+            ParsedOK = false;
 
             try {
                 using (StringReader theReader = new StringReader(input)) {

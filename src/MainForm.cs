@@ -82,7 +82,13 @@ namespace BradaNex {
 
         private void PrepClose(object o) {
             Thread.Sleep(1000);
-            this.Invoke(new EventHandler( (obj, args) => { Close(); }));
+            if (!(this.Disposing || this.IsDisposed)) {
+                try {
+                    this.Invoke(new EventHandler( (obj, args) => { Close(); }));
+                } catch (ObjectDisposedException) {
+                    // the user closed the window during the sleep.
+                }
+            }
         }
 
         String ReadResourceMessage(State_Message msg) {

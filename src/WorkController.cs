@@ -82,6 +82,7 @@ namespace BradaNex {
 
         public void DoWork() {
             if (!_waiting) {
+                _waiting = true;
                 ThreadPool.QueueUserWorkItem(new WaitCallback(_doWork));
             }
         }
