@@ -17,8 +17,8 @@ namespace BradaNex {
         #region IGetInstructionsParser Members
 
         public void Parse(string input) {
-            Boolean parsed = false;
-            string theString = string.Empty;
+            Boolean parseFailed = false;
+            string href = string.Empty;
             ParsedResult = null;
             ParsedOK = false;
 
@@ -30,7 +30,7 @@ namespace BradaNex {
                             if ((xmlReader.NodeType == XmlNodeType.Element) && xmlReader.ReadToDescendant("download")) {
                                 if (xmlReader.ReadToDescendant("item")) {
                                     if (xmlReader.MoveToAttribute("href")) {
-                                        theString = xmlReader.ReadContentAsString();
+                                        href = xmlReader.ReadContentAsString();
                                     }
                                     xmlReader.Close();
                                     break;
@@ -40,13 +40,13 @@ namespace BradaNex {
                     }
                 }
             } catch (System.Xml.XmlException) {
-                parsed = true; // we'll drop out and ParseOK will be false.
+                parseFailed = true; // we'll drop out and ParsedOK will be false.
             }
 
-            if (!parsed)
-                if (!string.IsNullOrEmpty(theString)) {
+            if (!parseFailed)
+                if (!string.IsNullOrEmpty(href)) {
                     Uri srcUri = null;
-                    if (Uri.TryCreate(theString, UriKind.Absolute, out srcUri)) {
+                    if (Uri.TryCreate(href, UriKind.Absolute, out srcUri)) {
                         ParsedResult = srcUri;
                         ParsedOK = true;
                     }
