@@ -88,10 +88,10 @@ namespace BradaNex {
         }
         #endregion
 
-        private string getLocalFileName(Uri dowloadTarget) {
+        private string getLocalFileName(Uri downloadTarget) {
             string baseDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-            string[] segments = dowloadTarget.Segments;
+            string[] segments = downloadTarget.Segments;
 
             return Path.Combine(baseDir, segments[segments.Length - 1]);
         }

@@ -27,7 +27,7 @@ namespace BradaNex
             public Int32 dwUIChoice;
             public Int32 fdwRevocationChecks;
             public Int32 dwUnionChoice;
-            public IntPtr pSomething; 
+            public IntPtr pFile;
             public Int32 dwStateAction;
             public IntPtr hWVTStateData;
             public IntPtr pwszURLReference;
@@ -77,7 +77,7 @@ namespace BradaNex
             IntPtr fileInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(fileInfo));
             Marshal.StructureToPtr(fileInfo, fileInfoPtr, false);
             // We want to verify the trust of the file. This action is V2.
-            data.pSomething = fileInfoPtr; // pFile
+            data.pFile = fileInfoPtr;
             data.cbStruct = Marshal.SizeOf(data);
 
 

@@ -21,7 +21,7 @@ namespace BradaNex {
         private Boolean _downloadInitiated = false;
         private Boolean _fileValid = false;
 
-        // guards against "doWork" being called before the async work request is URLdone.
+        // guards against "doWork" being called before the async work request is done.
         private volatile Boolean _waiting = false;
 
         // the URI of the file to fetch...
