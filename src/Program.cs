@@ -13,7 +13,7 @@ namespace BradaNex
 		[STAThread]
 		static void Main(string[] args)
 		{
-			var initDialog = MessageBox.Show(
+			MessageBox.Show(
 				BradaNex.Properties.Resources.MsgInitialDialog,
 				BradaNex.Properties.Resources.MsgInitialDialogTitle,
 				MessageBoxButtons.OK);
@@ -61,14 +61,12 @@ namespace BradaNex
 					QuitTitle = Properties.Resources.MsgCaptionFallback2
 				};
 			var fallback = new FallbackProvider(fallbackParams);
-			var controller = new WorkController(
+			return new WorkController(
 				getInstructions,
 				fileDownloaderDep: fileDownloader,
 				webClientDep: webClient,
 				fileScreeners: screeners,
 				fallbackDep: fallback);
-
-			return controller;
 		}
 	}
 }
