@@ -97,7 +97,6 @@ namespace BradaNex {
                 if (!ShouldContinue) {
                     return;
                 }
-                _waiting = true;
 
                 switch (_workStep) {
                     case WORK_STEP_GETINFO:
